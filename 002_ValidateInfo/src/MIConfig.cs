@@ -38,7 +38,7 @@ namespace ValidateInfo
             for (int i = 0; i < StreamKinds.Count; i++)
             {
                 if(StreamKinds[i].Parameters.Count>0)
-                    strVal += string.Format("{0};,{1}", StreamKinds[i].Section, JsonConvert.SerializeObject(StreamKinds[i])) + "\n";
+                    strVal += string.Format("{0};,{1}", StreamKinds[i].Section, JsonConvert.SerializeObject(StreamKinds[i]).Replace("\"", "\"\"")) + "\n";
             }
 
             return strVal;
