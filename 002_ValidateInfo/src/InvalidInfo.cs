@@ -14,7 +14,7 @@ namespace ValidateInfo
         public MIRuleGroup ruleGroup { get; set; }
         public string name { get; set; }
         /// <summary>
-        /// Holds either a string or a JArray of allowed values, and StandardS formats each kind
+        /// Holds a string, a number or a JArray of allowed values, and StandardS formats a list
         /// differently.
         /// </summary>
         public dynamic standard { get; set; }
@@ -51,7 +51,7 @@ namespace ValidateInfo
                     }
                     else
                     {
-                        return standard;
+                        return string.Format("{0} {1}", MIUtil.convertOperator(this.op ?? "="), standard);
                     }
                 }
                 catch(Exception e) {

@@ -58,8 +58,8 @@ namespace ValidateInfo
         {
             get
             {
-                // A JSON array is joined with commas, so ["a","b"] becomes "(a,b)". Any other
-                // value is returned as it is.
+                // A string or a number follows the operator. A JSON array is joined with commas,
+                // so ["a","b"] becomes "(a,b)".
                 if (Value.GetType().ToString() == "System.String")
                 {
                     return string.Format("{0} {1}", MIUtil.convertOperator(Operator), Value);
@@ -74,7 +74,7 @@ namespace ValidateInfo
                     }
                     else
                     {
-                        return Value;
+                        return string.Format("{0} {1}", MIUtil.convertOperator(Operator), Value);
                     }
                 }
             }
