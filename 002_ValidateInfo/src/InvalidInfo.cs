@@ -37,9 +37,8 @@ namespace ValidateInfo
                     // unchanged.
                     if (standard.GetType().ToString() == "System.String")
                     {
-                        // With no operator, a single value defaults to "=", so "25" shows as the
-                        // converted "=" followed by 25.
-                        return string.Format("{0} {1}", MIUtil.convertOperator(this.op ?? "="), standard != null ?standard: "");
+                        // With no operator, a single value defaults to "eq", so "25" shows as "= 25".
+                        return string.Format("{0} {1}", MIUtil.convertOperator(this.op ?? "eq"), standard != null ?standard: "");
                     }
                     else if (standard.GetType().ToString() == "Newtonsoft.Json.Linq.JArray")
                     {
@@ -51,7 +50,7 @@ namespace ValidateInfo
                     }
                     else
                     {
-                        return string.Format("{0} {1}", MIUtil.convertOperator(this.op ?? "="), standard);
+                        return string.Format("{0} {1}", MIUtil.convertOperator(this.op ?? "eq"), standard);
                     }
                 }
                 catch(Exception e) {

@@ -77,8 +77,7 @@ namespace ValidateInfo
 
         public override string ToString()
         {
-            // Dictionary.ToString prints the type name, not the entries.
-            return Section + ":" + Parameters.ToString();
+            return Section + ":" + JsonConvert.SerializeObject(Parameters);
         }
 
     }

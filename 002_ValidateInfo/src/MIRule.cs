@@ -51,8 +51,8 @@ namespace ValidateInfo
         }
         public override string ToString()
         {
-            // The operator shows up twice in this text, because DataS already starts with it.
-            return $"{Section}.{field} {MIUtil.convertOperator(Operator)} {DataS}";
+            // DataS already starts with the operator.
+            return $"{Section}.{field} {DataS}";
         }
         public string DataS
         {

@@ -60,9 +60,9 @@ namespace ValidateInfo
                 s.Add(rule.ToString());
             }
 
-            // The operator is inserted with no spaces around it, so two items give "xandy". An
+            // The operator is inserted with a space on each side, so two items give "x and y". An
             // empty group gives "".
-            return string.Join(_groupOp, s.ToArray());
+            return string.Join(" " + _groupOp + " ", s.ToArray());
         }
     }
 }

@@ -709,8 +709,7 @@ namespace ValidateInfo
         }
 
         /// <summary>
-        /// Maps an operator code to its display symbol. Codes not listed, including "ew" and "en",
-        /// map to "".
+        /// Maps an operator code to its display symbol. Codes not listed map to "".
         /// </summary>
         public static String convertOperator(string op)
         {
@@ -740,6 +739,10 @@ namespace ValidateInfo
                     return "contain";
                 case "nc":
                     return "not contain";
+                case "ew":
+                    return "end with";
+                case "en":
+                    return "not end with";
                 case "nu":
                     return "null";
                 case "nn":
