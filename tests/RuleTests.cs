@@ -63,6 +63,7 @@ namespace Tests
                  {"field":"Video.Width","op":"lt","data":100},{"field":"Video.Width","op":"gt","data":"10"},
                  {"field":"Video.Width","op":"le","data":64},{"field":"Video.Width","op":"ge","data":64.0},
                  {"field":"Video.Missing","op":"nu","data":""},{"field":"Video.Width","op":"nn","data":""},
+                 {"field":"Video.Missing","op":"nu"},{"field":"Video.Width","op":"nn"},
                  {"field":"Video.Format","op":"ew","data":"VIDEO"},{"field":"Video.Format","op":"en","data":"avc"},
                  {"field":"Video.Format","op":"cn","data":"peg"},{"field":"Video.Format","op":"nc","data":"avc"},
                  {"field":"Video.Width","op":"in","data":["32","64"]},{"field":"Video.Width","op":"ni","data":["32"]},
@@ -93,12 +94,13 @@ namespace Tests
         public void NumberRuleValuesAppearInTheOutput()
         {
             JObject report = Run.Report("stereo.wav", """
-                {"groupOp":"or","groups":[{"requiredGroups":[{"rules":[{"field":"Audio.Channel(s)","op":"ge","data":2}]}],"rules":[{"field":"Audio.SamplingRate","op":"eq","data":"48000"}]}]}
+                {"groupOp":"or","groups":[{"requiredGroups":[{"rules":[{"field":"Audio.Channel(s)","op":"ge","data":2},{"field":"Audio.Channel(s)","op":"nn"}]}],"rules":[{"field":"Audio.SamplingRate","op":"eq","data":"48000"}]}]}
                 """);
             Assert.False((bool)report["ValidateResult"]);
             Assert.Equal(new[] { "Audio.SamplingRate eq" }, Failures(report));
             Assert.Equal("8000", (string)report["InvalidInfos"][0]["info"]);
             Assert.Equal(">= 2", (string)report["InvalidInfos"][0]["ruleGroup"]["rules"][0]["DataS"]);
+            Assert.Equal("not null ", (string)report["InvalidInfos"][0]["ruleGroup"]["rules"][1]["DataS"]);
         }
     }
 }

@@ -58,9 +58,9 @@ namespace ValidateInfo
         {
             get
             {
-                // A string or a number follows the operator. A JSON array is joined with commas,
-                // so ["a","b"] becomes "(a,b)".
-                if (Value.GetType().ToString() == "System.String")
+                // A string, a number or a missing value follows the operator. A JSON array is
+                // joined with commas, so ["a","b"] becomes "(a,b)".
+                if (Value == null || Value.GetType().ToString() == "System.String")
                 {
                     return string.Format("{0} {1}", MIUtil.convertOperator(Operator), Value);
                 }

@@ -360,10 +360,10 @@ namespace ValidateInfo
         protected bool compareInfo(string field, dynamic standardValue, Dictionary<string, string> mediaInfo, string op = "eq")
         {
             double __dstandardValue = 0;
-            // Strings and anything whose text parses as a double take the scalar operators; a
-            // JArray value fails both tests and falls through to the list operators below. Any
-            // other value type makes every rule fail.
-            if (standardValue.GetType().ToString() == "System.String" || double.TryParse(standardValue?.ToString(), out __dstandardValue))
+            // Strings, a missing value and anything whose text parses as a double take the scalar
+            // operators; a JArray value fails these tests and falls through to the list operators
+            // below. Any other value type makes every rule fail.
+            if (standardValue == null || standardValue.GetType().ToString() == "System.String" || double.TryParse(standardValue?.ToString(), out __dstandardValue))
             {
                 float _standardValue;
                 float _mediaValue;
