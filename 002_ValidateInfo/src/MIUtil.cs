@@ -36,7 +36,10 @@ namespace ValidateInfo
                 string template = _inform.ToMediaInfom();
                 Dictionary<string, string> dict = new Dictionary<string, string>();
                 MediaInfo MI = new MediaInfo();
-                MI.Open(filePath);
+                if (MI.Open(filePath) == 0)
+                {
+                    throw new Exception("File is invalid");
+                }
                 MI.Option_("Inform", template);
                 string Result = MI.Inform();
                 // MediaInfo's Inform output with this template is a run of JSON objects separated
@@ -70,7 +73,11 @@ namespace ValidateInfo
                         }
                         if (_streamKinds[i].Parameters.ContainsKey("Duration"))
                         {
-                            long.TryParse(_streamKinds[i].Parameters["Duration"], out streamDuration);
+                            long _streamDuration;
+                            if (long.TryParse(_streamKinds[i].Parameters["Duration"], out _streamDuration))
+                            {
+                                streamDuration = _streamDuration;
+                            }
                         }
                     }
                     else if (_streamKinds[i].Section.ToLower() == "video")
@@ -106,7 +113,11 @@ namespace ValidateInfo
                         }
                         if(_streamKinds[i].Parameters.ContainsKey("Duration"))
                         {
-                            long.TryParse(_streamKinds[i].Parameters["Duration"], out videoDuration);
+                            long _videoDuration;
+                            if (long.TryParse(_streamKinds[i].Parameters["Duration"], out _videoDuration))
+                            {
+                                videoDuration = _videoDuration;
+                            }
                         }
                     }
                     else if (_streamKinds[i].Section.ToLower() == "other")
