@@ -43,7 +43,7 @@ namespace ValidateInfo
                     else if (standard.GetType().ToString() == "Newtonsoft.Json.Linq.JArray")
                     {
                         JArray jarray = standard as JArray;
-                        string[] ss = (jarray as JToken).ToObject<string[]>();
+                        string[] ss = jarray.ToObject<string[]>();
                         // A list defaults to "in", shown as the converted operator followed by
                         // "(a,b,c)".
                         return string.Format("{0} ({1})", MIUtil.convertOperator(this.op ?? "in"),string.Join(",",ss));

@@ -1,16 +1,5 @@
 using System.Collections.Generic;
-
-using System.Security.Principal;
-
-using System.IO;   // for file i/o
-
-
-using System.Text.RegularExpressions; // regex
-using System.Security.Cryptography;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Serialization;
-
-
 
 namespace ValidateInfo
 {

@@ -34,7 +34,6 @@ namespace ValidateInfo
             if(_inform!=null && _inform.StreamKinds!=null && _inform.StreamKinds.Count > 0)
             {
                 string template = _inform.ToMediaInfom();
-                Dictionary<string, string> dict = new Dictionary<string, string>();
                 MediaInfo MI = new MediaInfo();
                 if (MI.Open(filePath) == 0)
                 {
@@ -53,7 +52,7 @@ namespace ValidateInfo
                 int VideoStreamsCount = 0;
                 int OtherStreamsCount = 0;
                 String MXFTimeCode_FirstFrame = "";
-                long streamDuration = 0;
+                long audioDuration = 0;
                 long videoDuration = 0;
                 for (int i=0;i< _streamKinds.Count;i++)
                 {
@@ -69,14 +68,14 @@ namespace ValidateInfo
                                 // A missing or non-numeric channel value counts as zero channels.
                                 int.TryParse(AudioStreamChannels,out _audioStreamChannels);
                             }
-                            AudioStreamsChannelCount += (_audioStreamChannels);
+                            AudioStreamsChannelCount += _audioStreamChannels;
                         }
                         if (_streamKinds[i].Parameters.ContainsKey("Duration"))
                         {
-                            long _streamDuration;
-                            if (long.TryParse(_streamKinds[i].Parameters["Duration"], out _streamDuration))
+                            long _audioDuration;
+                            if (long.TryParse(_streamKinds[i].Parameters["Duration"], out _audioDuration))
                             {
-                                streamDuration = _streamDuration;
+                                audioDuration = _audioDuration;
                             }
                         }
                     }
@@ -163,7 +162,7 @@ namespace ValidateInfo
                     // Duration priority: the last video stream with a parsable duration, then the
                     // last audio one, then the General stream's own value, and "0" if none exists.
                     // For example, video 0 and audio 5000 gives "5000".
-                    _streamKinds[genIndex].Parameters["Duration"] = (videoDuration > 0) ? videoDuration.ToString() : (streamDuration>0) ? streamDuration.ToString() :(_streamKinds[genIndex].Parameters.ContainsKey("Duration")) ? _streamKinds[genIndex].Parameters["Duration"] : "0";
+                    _streamKinds[genIndex].Parameters["Duration"] = (videoDuration > 0) ? videoDuration.ToString() : (audioDuration>0) ? audioDuration.ToString() :(_streamKinds[genIndex].Parameters.ContainsKey("Duration")) ? _streamKinds[genIndex].Parameters["Duration"] : "0";
                 }
                 informed = true;
                 Result = JsonConvert.SerializeObject(_streamKinds);
@@ -370,11 +369,10 @@ namespace ValidateInfo
 
         protected bool compareInfo(string field, dynamic standardValue, Dictionary<string, string> mediaInfo, string op = "eq")
         {
-            double __dstandardValue = 0;
             // Strings, a missing value and anything whose text parses as a double take the scalar
             // operators; a JArray value fails these tests and falls through to the list operators
             // below. Any other value type makes every rule fail.
-            if (standardValue == null || standardValue.GetType().ToString() == "System.String" || double.TryParse(standardValue?.ToString(), out __dstandardValue))
+            if (standardValue == null || standardValue.GetType().ToString() == "System.String" || double.TryParse(standardValue.ToString(), out double _))
             {
                 float _standardValue;
                 float _mediaValue;
@@ -594,8 +592,8 @@ namespace ValidateInfo
                                 try
                                 {
                                     float __mediaInfovalue = float.Parse(mediaInfo[field]);
-                                    float val1 = float.Parse(consts[0].ToString());
-                                    float val2 = float.Parse(consts[1].ToString());
+                                    float val1 = float.Parse(consts[0]);
+                                    float val2 = float.Parse(consts[1]);
                                     if (val1 < val2)
                                     {
                                         if (__mediaInfovalue >= val1 && __mediaInfovalue <= val2)
@@ -624,8 +622,8 @@ namespace ValidateInfo
                                 try
                                 {
                                     float __mediaInfovalue = float.Parse(mediaInfo[field]);
-                                    float val1 = float.Parse(consts[0].ToString());
-                                    float val2 = float.Parse(consts[1].ToString());
+                                    float val1 = float.Parse(consts[0]);
+                                    float val2 = float.Parse(consts[1]);
                                     if (val1 < val2)
                                     {
                                         if (__mediaInfovalue < val1 || __mediaInfovalue > val2)
@@ -777,16 +775,16 @@ namespace ValidateInfo
             // without the "@" is returned.
             if (applyFormatName.StartsWith("@"))
             {
-                String _applyFormatName = applyFormatName.Substring(1);
+                String infoKey = applyFormatName.Substring(1);
                 Dictionary<String, String> mediaInfo = MediaInfo();
                 foreach (KeyValuePair<String, String> kp in mediaInfo)
                 {
-                    if (kp.Key == _applyFormatName)
+                    if (kp.Key == infoKey)
                     {
                         return kp.Value;
                     }
                 }
-                return _applyFormatName;
+                return infoKey;
             }
             else return applyFormatName;
         }
